@@ -64,8 +64,11 @@ namespace UtopiaTracker.Tests
         }
 
         [Fact]
-        public void SendVersionThrowsWhenNoServerAnswers()
+        public void SendVersionThrowsWhenTheServerRefusesOrDoesNotAnswer()
         {
+            Environment.SetEnvironmentVariable("UTOPIA_TRACKER_API", AppConfig.ApiBaseAddress + "missing/");
+            Assert.Throws<HttpRequestException>(() => ActivityService.SendVersionToDB(7, "1.2.3.4"));
+
             server.Kill();
             server.WaitForExit();
 
