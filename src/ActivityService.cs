@@ -5,8 +5,6 @@ namespace UtopiaTracker
     // Reports to the sign-in server which app version a user runs.
     internal static class ActivityService
     {
-        private static readonly HttpClient Http = new();
-
         // Synchronous, as LoginWindow calls it; throws when the server cannot be reached or
         // refuses, so sign-in stops before the tracker window opens.
         public static void SendVersionToDB(int userId, string version)
@@ -15,7 +13,7 @@ namespace UtopiaTracker
             {
                 Content = AuthService.Json(new { userId, version })
             };
-            using var response = Http.Send(request);
+            using var response = AuthService.Http.Send(request);
             response.EnsureSuccessStatusCode();
         }
     }

@@ -11,7 +11,8 @@ namespace UtopiaTracker
     // result; a server that cannot be reached throws, and LoginWindow reports that.
     internal static class AuthService
     {
-        private static readonly HttpClient Http = new();
+        // One client for the sign-in server, shared with ActivityService.
+        public static readonly HttpClient Http = new();
 
         public static async Task<AuthResult> AuthenticateAsync(string email, string password, string version)
         {
