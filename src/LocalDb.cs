@@ -1,6 +1,5 @@
 using System.Globalization;
 using System.IO;
-using System.Data;
 using System.Data.SQLite;
 
 namespace UtopiaTracker
