@@ -2,7 +2,7 @@
 # Stand-in for the sign-in server, which is not part of this project: a plain local replacement
 # with just the two calls the tracker makes, so that it can sign in and report its version here.
 #   POST /login   {"email", "password", "version"} -> 200 {"userId", "email"} or 401 {"error"}
-#   POST /version {"userId", "version"}            -> 204, recorded per user and printed
+#   POST /version {"userId", "version"}            -> 204, printed
 # The accounts it accepts come from accounts.json beside this file.
 # Usage: python3 stubs/auth_server.py [port]   (default 5080, bound to 127.0.0.1)
 import json
@@ -12,7 +12,6 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 
 with open(os.path.join(os.path.dirname(os.path.abspath(__file__)), "accounts.json")) as f:
     ACCOUNTS = json.load(f)
-versions = {}
 
 
 class Handler(BaseHTTPRequestHandler):
@@ -25,7 +24,6 @@ class Handler(BaseHTTPRequestHandler):
                 return self.reply(401, {"error": "Wrong email or password."})
             return self.reply(200, {"userId": account["userId"], "email": account["email"]})
         if self.path == "/version":
-            versions[body["userId"]] = body["version"]
             print(f"version {body['version']} for user {body['userId']}", flush=True)
             return self.reply(204, None)
         self.reply(404, {"error": "Not found."})
